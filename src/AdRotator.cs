@@ -92,15 +92,14 @@ namespace CrossTalkEVP
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            // Rotate is raised before the index advances, so handlers calling GetAd see the image
-            // that was current during the last interval.
-            this.OnRotate(EventArgs.Empty);
-
                 this.currentImage++;
                 if (this.currentImage >= this.imageUrls.Count)
                 {
                     this.currentImage = 0;
                 }
+
+            // Rotate is raised after the index advances, so handlers calling GetAd get the next image.
+            this.OnRotate(EventArgs.Empty);
         }
 
         /// <summary>
