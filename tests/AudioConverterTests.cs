@@ -34,7 +34,8 @@ namespace CrossTalkEVP.Tests
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
             using (WaveFileWriter writer = new WaveFileWriter(path, new NAudio.Wave.WaveFormat(rate, 16, channels)))
             {
-                writer.Write(new byte[rate * channels * 2 * milliseconds / 1000], 0, rate * channels * 2 * milliseconds / 1000);
+                byte[] silence = new byte[rate * channels * 2 * milliseconds / 1000];
+                writer.Write(silence, 0, silence.Length);
             }
             return path;
         }
