@@ -40,13 +40,18 @@ namespace CrossTalkEVP
                 req.Timeout = 20000; // Allows for 20 seconds to download the image
 
                 WebResponse response = req.GetResponse();
-                Stream stream = response.GetResponseStream();
+                try
+                {
+                    Stream stream = response.GetResponseStream();
 
-                // The image is decoded before the response is closed, because the stream becomes
-                // unreadable once it is closed.
-                img = Image.FromStream(stream);
-
-                response.Close();
+                    // The image is decoded before the response is closed, because the stream becomes
+                    // unreadable once it is closed.
+                    img = Image.FromStream(stream);
+                }
+                finally
+                {
+                    response.Close();
+                }
             }
             catch (Exception ex)
             {

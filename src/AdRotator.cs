@@ -118,33 +118,40 @@ namespace CrossTalkEVP
             String imageUrl = String.Empty;
             String destinationUrl = String.Empty;
 
-            while (reader.Read())
+            try
             {
-                switch (reader.NodeType)
+                while (reader.Read())
                 {
-                    case XmlNodeType.Element: // The node is an element.
-                        currNodeName = reader.Name;
-                        break;
-                    case XmlNodeType.Text:
-                        if (currNodeName == "img")
-                        {
-                            imageUrl = reader.Value.Replace("\"", "");
-                        }
-                        else if (currNodeName == "dest")
-                        {
-                            destinationUrl = reader.Value.Replace("\"", "");
-                        }
-                        // Resetting the name means only the first text node directly after an img
-                        // or dest start tag is taken.
-                        currNodeName = String.Empty;
-                        break;
+                    switch (reader.NodeType)
+                    {
+                        case XmlNodeType.Element: // The node is an element.
+                            currNodeName = reader.Name;
+                            break;
+                        case XmlNodeType.Text:
+                            if (currNodeName == "img")
+                            {
+                                imageUrl = reader.Value.Replace("\"", "");
+                            }
+                            else if (currNodeName == "dest")
+                            {
+                                destinationUrl = reader.Value.Replace("\"", "");
+                            }
+                            // Resetting the name means only the first text node directly after an img
+                            // or dest start tag is taken.
+                            currNodeName = String.Empty;
+                            break;
+                    }
+                    if (!String.IsNullOrEmpty(imageUrl) && !String.IsNullOrEmpty(destinationUrl))
+                    {
+                        this.destinationUrls.Add(imageUrl, destinationUrl);
+                        imageUrl = String.Empty;
+                        destinationUrl = String.Empty;
+                    }
                 }
-                if (!String.IsNullOrEmpty(imageUrl) && !String.IsNullOrEmpty(destinationUrl))
-                {
-                    this.destinationUrls.Add(imageUrl, destinationUrl);
-                    imageUrl = String.Empty;
-                    destinationUrl = String.Empty;
-                }
+            }
+            finally
+            {
+                reader.Close();
             }
 
             // The order of the list comes from the dictionary keys, not necessarily from the order
