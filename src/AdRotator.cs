@@ -92,11 +92,11 @@ namespace CrossTalkEVP
 
         private void timer_Tick(object sender, EventArgs e)
         {
-                this.currentImage++;
-                if (this.currentImage >= this.imageUrls.Count)
-                {
-                    this.currentImage = 0;
-                }
+            this.currentImage++;
+            if (this.currentImage >= this.imageUrls.Count)
+            {
+                this.currentImage = 0;
+            }
 
             // Rotate is raised after the index advances, so handlers calling GetAd get the next image.
             this.OnRotate(EventArgs.Empty);

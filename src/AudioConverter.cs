@@ -245,7 +245,7 @@ namespace CrossTalkEVP
         }
     }
 
-        public class LoadFailureEventArgs : EventArgs
+    public class LoadFailureEventArgs : EventArgs
     {
         public readonly Exception Exception;
         public LoadFailureEventArgs(Exception exception)
